@@ -8,6 +8,7 @@ using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using IxriNo.W3D.Mix;
 using IxriNo.UIToolkit;
+using IxriNo.Utilities.IO;
 using IxriNo.W3DEx.ViewModels;
 using Pfim;
 using System.IO;
@@ -162,7 +163,7 @@ namespace IxriNo.W3DEx.Controls
 
 		private void ExecuteCloseTab(object parameter)
 		{
-			// A tab without changes skips the whole branch, so it never raises TabClosed.
+			// A tab without changes closes at once; one with changes asks whether to save first.
 			if(this.IsArchiveDirty)
 			{
 				var result = MessageBox.Show("Do you want to save your changes to this MIX archive?", "Save Changes", MessageBoxButton.YesNoCancel);
@@ -184,6 +185,10 @@ namespace IxriNo.W3DEx.Controls
 				{
 					this.NotifyTabClosed();
 				}
+			}
+			else
+			{
+				this.NotifyTabClosed();
 			}
 		}
 
