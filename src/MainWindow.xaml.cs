@@ -77,11 +77,19 @@ namespace IxriNo.W3DEx
 			{
 				mix = new MixArchive(ofd.FileName);
 				var tab = new MixArchiveTab(mix);
-				this.OpenArchives.Add(new TabItem()
+				var tabItem = new TabItem()
 				{
 					Header = mix.Filename,
 					Content = tab,
-				});
+				};
+				this.OpenArchives.Add(tabItem);
+				// A closed tab leaves the window and releases its archive file.
+				var tabViewModel = (MixArchiveTabViewModel)tab.DataContext;
+				tabViewModel.TabClosed += (closedTab, e) =>
+				{
+					this.OpenArchives.Remove(tabItem);
+					tabViewModel.MixArchive.Dispose();
+				};
 				// Selecting the new tab right away makes the newly opened archive the one on
 				// screen.
 				this.SelectedTab = tab;
