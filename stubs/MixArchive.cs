@@ -178,7 +178,7 @@ namespace IxriNo.W3D.Mix
 		public void Save()
 		{
 			var entries = this.mFiles
-				.Select(f => (Id: Crc32.HashToUInt32(cNameEncoding.GetBytes(f.FileName.ToUpperInvariant())), File: f, Data: this.ReadEntry(f)))
+				.Select(f => (Id: Crc32.HashToUInt32(cNameEncoding.GetBytes(f.FileName.ToUpperInvariant())), File: f, Data: f.Archive.ReadEntry(f)))
 				.OrderBy(e => e.Id)
 				.ToList();
 			var offsets = new long[entries.Count];
