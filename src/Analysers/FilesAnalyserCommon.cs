@@ -87,8 +87,8 @@ namespace IxriNo.W3DEx.Analysers
                     // The last chunk can be shorter than the buffer, e.g. 25000 bytes reads 10240,
                     // 10240, 4520.
                     int len = (int)(remainingBytes > arr1.Length ? arr1.Length : remainingBytes);
-                    stream1.Read(arr1, 0, len);
-                    stream2.Read(arr2, 0, len);
+                    stream1.ReadExactly(arr1, 0, len);
+                    stream2.ReadExactly(arr2, 0, len);
                     remainingBytes -= len;
                     // The whole buffers are compared, so on a short last chunk the bytes left over
                     // from the previous chunk are compared too; they came from equal earlier
