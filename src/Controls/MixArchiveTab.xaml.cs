@@ -196,29 +196,29 @@ namespace IxriNo.W3DEx.Controls
 		{
 			// A multi-selection arrives as an IList, a single item as the view model itself; a
 			// list of one goes to the save-as path.
-			var archiveFile = (parameter as System.Collections.IList)
+			var archiveFiles = (parameter as System.Collections.IList)
 				?.Cast<MixArchiveFileViewModel>()
 				.Where(af => af != null)
 				.ToList();
 
-			if(archiveFile == null)
+			if(archiveFiles == null)
 			{
-				if(parameter is MixArchiveFileViewModel ss)
+				if(parameter is MixArchiveFileViewModel selectedFile)
 				{
-					this.ExtractFile(ss.ArchiveFile);
+					this.ExtractFile(selectedFile.ArchiveFile);
 				}
 			}
 			else
 			{
-				if(archiveFile.Count == 1)
+				if(archiveFiles.Count == 1)
 				{
-					this.ExtractFile(archiveFile.Single().ArchiveFile);
+					this.ExtractFile(archiveFiles.Single().ArchiveFile);
 				}
 				else
 				{
-					if(archiveFile.Count > 0)
+					if(archiveFiles.Count > 0)
 					{
-						this.ExtractFiles(archiveFile.Select(af => af.ArchiveFile));
+						this.ExtractFiles(archiveFiles.Select(af => af.ArchiveFile));
 					}
 				}
 			}
@@ -241,14 +241,14 @@ namespace IxriNo.W3DEx.Controls
 
 		private void ExtractFiles(IEnumerable<IFileArchiveEntry> archiveFiles)
 		{
-			var sfd = new System.Windows.Forms.FolderBrowserDialog
+			var fbd = new System.Windows.Forms.FolderBrowserDialog
 			{
 				ShowNewFolderButton = true
 			};
 
-			if(sfd.ShowDialog() == System.Windows.Forms.DialogResult.OK)
+			if(fbd.ShowDialog() == System.Windows.Forms.DialogResult.OK)
 			{
-				var destinationDirectory = sfd.SelectedPath;
+				var destinationDirectory = fbd.SelectedPath;
 				
 				// The file list is copied here so the extract task does not keep reading from the
 				// caller's enumerable.
