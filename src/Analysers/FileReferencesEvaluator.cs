@@ -224,9 +224,9 @@ namespace IxriNo.W3DEx.Analysers
             var meshUsageString = new Lazy<string>(() => archive.Filename + ":" + w3dFile.Filename + ":mesh");
             // Texture names from all meshes are merged and de-duplicated case-insensitively, so
             // each distinct texture is reported once per file.
-            foreach (var textureNames in w3dFile.Children.OfType<MeshChunk>().SelectMany(m => m.TextureNames).Distinct(StringComparer.OrdinalIgnoreCase))
+            foreach (var textureName in w3dFile.Children.OfType<MeshChunk>().SelectMany(m => m.TextureNames).Distinct(StringComparer.OrdinalIgnoreCase))
             {
-                yield return new FileReference(textureNames, FileReferenceType.Texture, meshUsageString.Value);
+                yield return new FileReference(textureName, FileReferenceType.Texture, meshUsageString.Value);
             }
 
             var emitterUsageString = new Lazy<string>(() => archive.Filename + ":" + w3dFile.Filename + ":emitter");
@@ -248,9 +248,9 @@ namespace IxriNo.W3DEx.Analysers
             var aggregateUsageString = new Lazy<string>(() => archive.Filename + ":" + w3dFile.Filename + ":aggregate");
             // Each aggregate contributes its sub-object model names plus its own model name; nulls
             // are removed and the combined set is de-duplicated case-insensitively.
-            foreach (var aggragateModelNames in w3dFile.Children.OfType<AggregateChunk>().SelectMany(e => e.SubObjectModelNames.Concat(new[] { e.ModelName })).Where(m => m != null).Distinct(StringComparer.OrdinalIgnoreCase))
+            foreach (var aggregateModelName in w3dFile.Children.OfType<AggregateChunk>().SelectMany(e => e.SubObjectModelNames.Concat(new[] { e.ModelName })).Where(m => m != null).Distinct(StringComparer.OrdinalIgnoreCase))
             {
-                yield return new FileReference(aggragateModelNames, FileReferenceType.Model, aggregateUsageString.Value);
+                yield return new FileReference(aggregateModelName, FileReferenceType.Model, aggregateUsageString.Value);
             }
         }
     }
