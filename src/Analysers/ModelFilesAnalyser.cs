@@ -69,14 +69,14 @@ namespace IxriNo.W3DEx.Analysers
                 // same key.
                 filename = StripFileNameExtension(filename);
 
-				if (usedFiles.TryGetValue(filename, out var ul))
+				if (usedFiles.TryGetValue(filename, out var usages))
 				{
-					(ul as List<string>)?.Add(usage);
+					(usages as List<string>)?.Add(usage);
 				}
 				else
 				{
-					ul = new List<string> { usage };
-					usedFiles.Add(filename, ul);
+					usages = new List<string> { usage };
+					usedFiles.Add(filename, usages);
 				}
 			}
 

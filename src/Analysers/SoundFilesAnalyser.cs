@@ -53,14 +53,14 @@ namespace IxriNo.W3DEx.Analysers
             {
 				// A repeated reference appends its referrer to the existing list instead of adding
 				// a new key.
-				if (usedFiles.TryGetValue(filename, out var ul))
+				if (usedFiles.TryGetValue(filename, out var usages))
 				{
-					(ul as List<string>)?.Add(usage);
+					(usages as List<string>)?.Add(usage);
 				}
 				else
 				{
-					ul = new List<string> { usage };
-					usedFiles.Add(filename, ul);
+					usages = new List<string> { usage };
+					usedFiles.Add(filename, usages);
 				}
 			}
 
