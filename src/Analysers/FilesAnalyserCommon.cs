@@ -7,7 +7,7 @@ using IxriNo.W3D.Mix;
 namespace IxriNo.W3DEx.Analysers
 {
     /// <summary>
-    /// Shared duplicate detection used by both the model and the sound analyser.
+    /// Shared duplicate detection used by the texture, model and sound analysers.
     /// </summary>
     public static class FilesAnalyserCommon
     {
